@@ -38,4 +38,29 @@ namespace lasm
             start = -1;
         }
     }
+    public class INSTRUCTION
+    {
+        public string name;
+        public int minArgNum;
+        public int maxArgNum;
+        public INSTRUCTION(string _name, int _minArgNum, int _maxArgNum)
+        {
+            name = _name;
+            minArgNum = _minArgNum;
+            maxArgNum = _maxArgNum;
+        }
+    }
+    public class PARSEDLINE
+    {
+        public string[] args;
+        public int hexData;
+        /// <summary>
+        /// hexData is the encoded word, or -1 while it waits for a label address.
+        /// </summary>
+        public PARSEDLINE(string _inst, string[] _args, int _hexData)
+        {
+            args = _args;
+            hexData = _hexData;
+        }
+    }
 }
