@@ -115,9 +115,8 @@ namespace lasm
                     {
 
                         // The level after "-mlp" sets the debug mode. A missing or non-numeric
-                        // level falls back to 1, because args[2] throwing or Convert failing lands
-                        // in the catch.
-                        if (args[2] != null)
+                        // level falls back to 1.
+                        if (args.Length > 2)
                         {
                             try
                             {
@@ -133,12 +132,13 @@ namespace lasm
                     else
                     {
                         // Every argument is joined with spaces, so a path split across several
-                        // arguments is rebuilt. The result keeps a trailing space.
+                        // arguments is rebuilt, without the trailing space.
                         strSrcFileName = "";
                         foreach (string p1 in args)
                         {
                             strSrcFileName = strSrcFileName + p1 + " ";
                         }
+                        strSrcFileName = strSrcFileName.TrimEnd();
                         if (!strSrcFileName.Contains(".src"))
                         {
                             tool.putlogs("\n[Error] : can't find .src file..");
