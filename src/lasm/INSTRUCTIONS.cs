@@ -145,11 +145,10 @@ namespace lasm
 
             try
             {
-                // A 'b' anywhere selects binary and is tested before 'h'. Only the text before the
-                // first suffix letter is parsed.
-                if (parsedArgument[0].Contains('b'))
+                // A base suffix counts only as the last character: 'b' is binary, 'h' is hex.
+                if (parsedArgument[0].EndsWith('b'))
                     datavalue = Convert.ToInt32(parsedArgument[0].Split('b')[0].Trim(), 2);
-                else if (parsedArgument[0].Contains('h'))
+                else if (parsedArgument[0].EndsWith('h'))
                     datavalue = Convert.ToInt32(parsedArgument[0].Split('h')[0].Trim(), 16);
                 else
                     datavalue = Convert.ToInt32(parsedArgument[0].Trim());
@@ -196,9 +195,9 @@ namespace lasm
 
             try
             {
-                if (parsedArgument[0].Contains('b'))
+                if (parsedArgument[0].EndsWith('b'))
                     datavalue = Convert.ToInt32(parsedArgument[0].Split('b')[0].Trim(), 2);
-                else if (parsedArgument[0].Contains('h'))
+                else if (parsedArgument[0].EndsWith('h'))
                     datavalue = Convert.ToInt32(parsedArgument[0].Split('h')[0].Trim(), 16);
                 else
                     datavalue = Convert.ToInt32(parsedArgument[0].Trim());
@@ -1230,7 +1229,7 @@ namespace lasm
                 // The first operand is either a register, found through the dictionary lookup, or
                 // else a loop count from 0 to 63 when the lookup throws.
                 checkNum = tool.variableDictionary[parsedArgument[0]];
-                if (parsedArgument[1].Contains('-') || parsedArgument[1].Contains('+') || checkNum < 0)
+                if (parsedArgument[0].Contains('-') || parsedArgument[0].Contains('+') || checkNum < 0)
                     putlog = putlog_Usage_var_argument("[ERROR] Invalid arguments", "1st", _srcLine, _inst, _args, 4);
             }
             catch

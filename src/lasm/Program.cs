@@ -827,8 +827,8 @@ namespace lasm
                         if (isDebugMode() > 0) tool.putlogs("\t>>Arguments : NULL");
                     }
 
-                    // lineNum here is the source line index, not the word address.
-                    if (instruction.Trim().ToLower() == "dw" && lineNum > 127)
+                    // A dw's address is the count of the entries before it that take a word.
+                    if (instruction.Trim().ToLower() == "dw" && tmpCodeLine_List.Count(entry => entry.inst != null && entry.inst.Trim() != ".segment") > 127)
                     {
                         
                         tool.putlogs("At Line " + (lineNum+1).ToString() + " [ERROR] dw have to be located lower than 128 [Code] " + i);
@@ -837,15 +837,15 @@ namespace lasm
                         continue;
                     }
 
-                    // "ds" reserves hexData words, one zero entry each. lineNum advances once per
-                    // reserved word.
+                    // "ds" reserves hexData words, one zero entry each, all on its source line. Only
+                    // the first word carries the label.
                     if (instruction.Trim().ToLower() == "ds")
                     {
                         for (int cnt = 0; cnt < tmpParsedLine.hexData; cnt++)
                         {
-                            tmpCodeLine_List.Add(new CODELINE(tmpLabel, instruction, tmpArgs, lineNum, 0));
-                            lineNum++;
+                            tmpCodeLine_List.Add(new CODELINE((cnt == 0) ? tmpLabel : null, instruction, tmpArgs, lineNum, 0));
                         }
+                        lineNum++;
                     }
                     else
                     {
@@ -882,8 +882,8 @@ namespace lasm
                     catch
                     {
                         if (p1.scrLineNum < codeSourceFile.Length)
-                            tool.putlogs("At Line " + p1.scrLineNum + " [ERROR] duplicated label is not allowed [Code] " + codeSourceFile[p1.scrLineNum]);
-                        if (isDebugMode() > 0) Console.WriteLine("At Line " + p1.scrLineNum + " [ERROR] duplicated label is not allowed [Code] " + codeSourceFile[p1.scrLineNum]);
+                            tool.putlogs("At Line " + (p1.scrLineNum + 1) + " [ERROR] duplicated label is not allowed [Code] " + codeSourceFile[p1.scrLineNum]);
+                        if (isDebugMode() > 0) Console.WriteLine("At Line " + (p1.scrLineNum + 1) + " [ERROR] duplicated label is not allowed [Code] " + codeSourceFile[p1.scrLineNum]);
                         parseResult = -1;
                     }
                 }
@@ -912,15 +912,15 @@ namespace lasm
                             catch
                             {
                                 if(p1.scrLineNum < codeSourceFile.Length)
-                                    tool.putlogs("At Line " + p1.scrLineNum + " [ERROR] Duplicated Segment  is not allowed [Code] " + codeSourceFile[p1.scrLineNum]);
-                                if (isDebugMode() > 0) Console.WriteLine("At Line " + p1.scrLineNum + " [ERROR] Duplicated Segment  is not allowed [Code] " + codeSourceFile[p1.scrLineNum]);
+                                    tool.putlogs("At Line " + (p1.scrLineNum + 1) + " [ERROR] Duplicated Segment  is not allowed [Code] " + codeSourceFile[p1.scrLineNum]);
+                                if (isDebugMode() > 0) Console.WriteLine("At Line " + (p1.scrLineNum + 1) + " [ERROR] Duplicated Segment  is not allowed [Code] " + codeSourceFile[p1.scrLineNum]);
                                 parseResult = -1;
                             }
                         }
                         else
                         {
                             if(p1.scrLineNum < codeSourceFile.Length)
-                                tool.putlogs("At Line " + p1.scrLineNum + " [ERROR] Unknown Segment [Code] " + codeSourceFile[p1.scrLineNum]);
+                                tool.putlogs("At Line " + (p1.scrLineNum + 1) + " [ERROR] Unknown Segment [Code] " + codeSourceFile[p1.scrLineNum]);
                             tool.putlogs("           Please use program1 for engine1,  program2 for engine2 and  program3 for engine3");
                             if (isDebugMode() > 0) Console.WriteLine("           Please use program1 for engine1,  program2 for engine2 and  program3 for engine3");
                             parseResult = -1;
