@@ -153,7 +153,7 @@ namespace lasm
                 else
                     datavalue = Convert.ToInt32(parsedArgument[0].Trim());
                 // Data words are limited to 9 bits, 0 to 511 (1FFh).
-                if (datavalue > 511)
+                if (datavalue > 511 || datavalue < 0)
                 {
                     tool.putlogs($"At Line {_srcLine + 1} [ERROR] Invalid argument\n            [Code] {_inst} {_args}");
                     tool.putlogs("\t\t maxmum map data value is 1ffh(111111111b)");
@@ -320,7 +320,7 @@ namespace lasm
                     tool.putlogs("\t\t Output is a constant(0 to 9 or 16 ");
                     parsedArgument = null;
                 }
-                if (debugMode > 1)
+                if (debugMode > 1 && parsedArgument != null)
                     tool.putlogs("Converted value " + parsedArgument[0]);
             }
             catch
@@ -732,7 +732,7 @@ namespace lasm
                 try
                 {
                     pwmvalue = Convert.ToInt32(parsedArgument[0]);
-                    if (pwmvalue > 255)
+                    if (pwmvalue > 255 || pwmvalue < 0)
                     {
                         putlog = putlog_Range_var_argument("[ERROR]  Argument is Out of range", "1st", _srcLine, _inst, _args, 0, 255);
                         return null;
@@ -997,7 +997,7 @@ namespace lasm
                     reg2 = -1;
                     reg3 = -1;
                     reg0 = tool.variableDictionary[parsedArgument[0]];
-                    if (parsedArgument[0] == "rd")
+                    if (parsedArgument[0].Contains('-') || parsedArgument[0].Contains('+') || parsedArgument[0].Contains('d'))
                         putlog = putlog_Usage_var_argument("[ERROR] Invalid arguments", "1st", _srcLine, _inst, _args, 3);
                     if (tool.variableDictionary.ContainsKey(parsedArgument[1]))
                     {
@@ -1138,7 +1138,7 @@ namespace lasm
                     // An unknown first register throws KeyNotFoundException here, which the catch
                     // below reports as a usage error.
                     reg0 = tool.variableDictionary[parsedArgument[0]];
-                    if (parsedArgument[0] == "rd")
+                    if (parsedArgument[0].Contains('-') || parsedArgument[0].Contains('+') || parsedArgument[0].Contains('d'))
                         putlog = putlog_Usage_var_argument("[ERROR] Invalid arguments", "1st", _srcLine, _inst, _args, 3);
                     if (tool.variableDictionary.ContainsKey(parsedArgument[1]))
                     {

@@ -46,7 +46,7 @@ namespace lasm
 
         private static void printInit(string _print)
         {
-            Console.Clear();
+            if (!Console.IsOutputRedirected) Console.Clear();
             tool.putlogs(stringDefault);
         }
 
@@ -59,7 +59,7 @@ namespace lasm
         static void Main(string[] args)
         {
             tool = new TOOLS(0);
-            startTime = DateTime.Now.ToString("yyyy_MMdd_hhmmss");
+            startTime = DateTime.Now.ToString("yyyy_MMdd_HHmmss");
             printInit("");
 
             if (isDebugMode() > 0)
@@ -232,7 +232,7 @@ namespace lasm
                 if (resultCompile >= 0 || isDebugMode() > 0)
                 {
                     //time stamp
-                    endTime = DateTime.Now.ToString("yyyy_MMdd_hhmmss");
+                    endTime = DateTime.Now.ToString("yyyy_MMdd_HHmmss");
 
                     resultCompile = creating_lst();
 
@@ -303,8 +303,8 @@ namespace lasm
 
             // Errors and warnings are counted here from the log text. A log entry counts when its
             // part before the first ';' contains "[ERROR] " or "[Warning] ". Messages spelled
-            // "[Error]" are not counted. creating_log depends on these totals, so it must run
-            // after this method to report them.
+            // "[Error]" are not counted. creating_log counts them again, as a failed run may not
+            // reach this method.
             foreach (string p1 in tool.logs)
             {
                 string[] splitStr = p1.Split(';');
@@ -385,6 +385,8 @@ namespace lasm
                 createLogData += p1;
             }
 
+            nError = tool.logs.Count(p1 => p1.Split(';')[0].Contains("[ERROR] "));
+            nWarning = tool.logs.Count(p1 => p1.Split(';')[0].Contains("[Warning] "));
             if (nWarning != 0) createLogData = createLogData + nWarning.ToString() + " Warning\n";
 
             // The "generated" note is added to the log entries after they were copied, so it is
@@ -885,6 +887,7 @@ namespace lasm
                             tool.putlogs("At Line " + (p1.scrLineNum + 1) + " [ERROR] duplicated label is not allowed [Code] " + codeSourceFile[p1.scrLineNum]);
                         if (isDebugMode() > 0) Console.WriteLine("At Line " + (p1.scrLineNum + 1) + " [ERROR] duplicated label is not allowed [Code] " + codeSourceFile[p1.scrLineNum]);
                         parseResult = -1;
+                        if (p1.inst == null) continue;
                     }
                 }
 
@@ -957,8 +960,8 @@ namespace lasm
 
             }
 
-            // The last segment runs to the final address unless a ds already ended it.
-            if (segment_tmpSelect >= 0 && segments[segment_tmpSelect].end < 0) segments[segment_tmpSelect].end = address;
+            // The last segment runs to the final word unless a ds already ended it.
+            if (segment_tmpSelect >= 0 && segments[segment_tmpSelect].end < 0) segments[segment_tmpSelect].end = address-1;
 
 
             if (segmentDictionary.Count == 0)

@@ -88,9 +88,8 @@ namespace lasm
             int numOfArg = suArgs.Length;
             foreach (string argStr in suArgs)
             {
-                // Only empty pieces are dropped here, so "ra, ,rb" still counts three, while the
-                // copy below skips blank pieces and leaves trailing null slots.
-                if (argStr == "") // Ignore strange comma. 
+                // Empty and blank pieces are dropped, as in the copy below, so "ra, ,rb" counts two.
+                if (argStr.Trim() == "") // Ignore strange comma. 
                     numOfArg--;
             }
 
@@ -109,7 +108,7 @@ namespace lasm
             // process with correct number of arguments
             else
             {
-                // Size matches the count of non-empty pieces found above.
+                // Size matches the count of non-blank pieces found above.
                 string[] sArgs64 = new string[numOfArg];
                 int sIdx = 0;
                 foreach (string argStr in suArgs)
@@ -148,14 +147,14 @@ namespace lasm
         public string getArgumentArray(string _inst, string _codeLine)
         {
             // To split between "codeMN" and "argument"
-            string[] sArgsLine = Regex.Split(_codeLine, _inst);
+            string[] sArgsLine = new Regex(_inst).Split(_codeLine, 2);
             if (debugMode > 0)
             {
                 foreach (string argStr in sArgsLine)
                     Console.WriteLine("     arg = " + argStr);
             }
 
-            // Element 1 is the text after the first match of _inst. _inst is used as a regex
+            // Element 1 is all the text after the first match of _inst. _inst is used as a regex
             // pattern, so characters such as '.' or '+' in it act as regex operators.
             return sArgsLine[1] ?? null;
 

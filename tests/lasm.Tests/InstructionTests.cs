@@ -61,6 +61,7 @@ namespace lasm.Tests
         public void Splits_arguments_and_warns_of_extra_commas()
         {
             Assert.Equal(new[] { "ra", "1" }, tool.checkNumberOfArgument("add", " ra,,1 ", 2, 3, 0));
+            Assert.Equal(new[] { "ra", "1" }, tool.checkNumberOfArgument("add", "ra, ,1", 2, 3, 0));
             Assert.Null(tool.checkNumberOfArgument("add", "ra, rb, rc, rd", 2, 3, 0));
             Assert.Null(tool.checkNumberOfArgument("add", "ra", 2, 3, 0));
             Assert.Null(tool.checkNumberOfArgument("add", "ra rb, 1", 2, 3, 0));

@@ -131,7 +131,7 @@ namespace lasm.Tests
         [Fact]
         public void Branches_count_from_the_segment_start_and_jumps_count_skipped_words()
         {
-            Run(".segment program1\n set_pwm 1\n set_pwm 2\n.segment program2\n jl rc, rb, far\n set_pwm 3\n set_pwm 4\nnear: set_pwm 5\nfar: branch 5, near\n branch rb, near\n");
+            Run(".segment program1\n set_pwm 1\n set_pwm 2\n.segment program2\n jl rc, rb, jl_far\n set_pwm 3\n set_pwm 4\nnear: set_pwm 5\njl_far: branch 5, near\n branch rb, near\n");
             string lst = Output(".lst");
             Assert.Contains(" 005 02 8A39", lst);
             Assert.Contains(" 009 06 A283", lst);
