@@ -74,9 +74,7 @@ namespace lasm
                 tool.putlogs("---Available Instructions---");
                 foreach (KeyValuePair<string, INSTRUCTION> kp in instDictionary)
                 {
-                    string key = kp.Key;
-                    INSTRUCTION instruction = kp.Value;
-                    tool.putlogs(instruction.name);
+                    tool.putlogs(kp.Value.name);
                 }
             }
 
@@ -600,7 +598,7 @@ namespace lasm
                     // is under 0.015625. So pre_f = 0 and time_pwm = round(0.00390625*2048) = 8,
                     // shifted to 0x1000. The PWM count is 0x80, giving 0x1080. With -128 bit 8
                     // (256) is also set, giving 0x1180.
-                    inst2 = (ushort)(inst | pre_f | time_pwm | isminus | (uint)pwmvalue);
+                    inst2 = (ushort)(inst | pre_f | time_pwm | isminus | pwmvalue);
 
                     parsedLine = new PARSEDLINE(_inst, parsedArgument, inst2);
                 }
@@ -959,9 +957,7 @@ namespace lasm
                         {
                             try
                             {
-                                ushort reg00 = tool.variableDictionary[parsedArgument[1]];
-
-                                if (reg00 > 0)
+                                if (tool.variableDictionary[parsedArgument[1]] > 0)
                                 {
                                     tool.putlogs($"At Line {_srcLine + 1} [ERROR] Invalid arguments [Code] {_inst} {_args}\n\t\tthe 3rd argument is required");
                                 }
@@ -1102,8 +1098,7 @@ namespace lasm
                         {
                             try
                             {
-                                ushort reg00 = tool.variableDictionary[parsedArgument[1]];
-                                if (reg00 > 0)
+                                if (tool.variableDictionary[parsedArgument[1]] > 0)
                                 {
                                     tool.putlogs($"At Line {_srcLine + 1} [ERROR] Invalid arguments [Code] {_inst} {_args}\n\t\tthe 3rd argument is required");
                                 }
@@ -1570,10 +1565,8 @@ namespace lasm
         public int check_jump_var(string _var, string _nth, int _srcLine, string _inst, string _args)
         {
             int putlog = 0;
-            int check_num = -1;
             if (tool.variableDictionary.ContainsKey(_var))
             {
-                check_num = tool.variableDictionary[_var];
                 if (_var.Contains('-') || _var.Contains('+'))
                 {
                     putlog = putlog_Usage_var_argument("[ERROR] Invalid arguments", _nth, _srcLine, _inst, _args, 4);

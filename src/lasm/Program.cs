@@ -94,7 +94,7 @@ namespace lasm
             {
                 if (isDebugMode() > 0)
                 {
-                    strSrcFileName = "".Trim();
+                    strSrcFileName = "";
                 }
                 else
                 {
@@ -719,7 +719,7 @@ namespace lasm
                 tool.putlogs("\n=== Segment Info ===\n");
                 foreach (SEGMENT p1 in segments)
                 {
-                    tool.putlogs(">  "+ String.Format("{0:X02}",p1.name));
+                    tool.putlogs(">  "+ p1.name);
                     tool.putlogs("   start " +String.Format("{0:X02}", p1.start));
                     tool.putlogs("   end   " + String.Format("{0:X02}", p1.end));
                     foreach(KeyValuePair<string,int> kvp in p1.labels)
@@ -973,7 +973,6 @@ namespace lasm
             else
             {
 
-                CODELINE forReturn = null;
                 int emptyLineNum = _src.Length+1;
                
                 string[] tmpSegmentName = {"program1","program2","program3"};
@@ -994,8 +993,7 @@ namespace lasm
                         else if(p1=="program2") { segments[1].start = address; segments[1].end = address; }
                         else if(p1 =="program3") { segments[2].start = address; segments[2].end = address; }
                         segmentDictionary.Add(p1, address++);
-                        forReturn = new CODELINE(null, "rst", null, emptyLineNum++,0);
-                        codeLineData.Add(forReturn);
+                        codeLineData.Add(new CODELINE(null, "rst", null, emptyLineNum++,0));
                     }
                 } // 세그먼트 체크
 
@@ -1053,7 +1051,7 @@ namespace lasm
                 tool.putlogs("\n=== Segment Info ===\n");
                 foreach (SEGMENT p1 in segments)
                 {
-                    tool.putlogs(">  " + String.Format("{0:X02}", p1.name));
+                    tool.putlogs(">  " + p1.name);
                     tool.putlogs("   start " + String.Format("{0:X02}", p1.start));
                     tool.putlogs("   end   " + String.Format("{0:X02}", p1.end));
                     foreach (KeyValuePair<string, int> kvp in p1.labels)

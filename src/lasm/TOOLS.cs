@@ -49,14 +49,12 @@ namespace lasm
         public int checkComma(string _inst, string _args, int _maxArgNum, int _srcLine)
         {
             int cnt_comma = 0;
-            char thisChar;
             string tmpArgsStr;
 
             //calculate number of comma
             foreach (char ch in _args)
             {
-                thisChar = ch;
-                if (thisChar == ',')
+                if (ch == ',')
                     cnt_comma++;
             }
 
@@ -82,8 +80,7 @@ namespace lasm
 
         public string[] checkNumberOfArgument(string _inst, string _args, int _minArgNum, int _maxArgNum, int _srcLine)
         {
-            string sArgTrim = _args.Trim();
-            string[] suArgs = sArgTrim.Split(',');
+            string[] suArgs = _args.Trim().Split(',');
 
             int numOfArg = suArgs.Length;
             foreach (string argStr in suArgs)
@@ -156,7 +153,7 @@ namespace lasm
 
             // Element 1 is all the text after the first match of _inst. _inst is used as a regex
             // pattern, so characters such as '.' or '+' in it act as regex operators.
-            return sArgsLine[1] ?? null;
+            return sArgsLine[1];
 
         }
 
