@@ -811,7 +811,7 @@ namespace lasm
             int putlog = 0;
             PARSEDLINE parsedLine;
             string[] parsedArgument = fixedArgumentCheck(_inst, _args, _srcLine);
-            int inst, array;
+            int reg0, value;
 
             if (parsedArgument == null || parsedArgument.Length != 2)
             {
@@ -819,11 +819,11 @@ namespace lasm
                 return null;
             }
 
-            inst = -1;
-            array = -1;
+            reg0 = -1;
+            value = -1;
             if (tool.variableDictionary.ContainsKey(parsedArgument[0]))
             {
-                inst = tool.variableDictionary[parsedArgument[0]];
+                reg0 = tool.variableDictionary[parsedArgument[0]];
                 // The constant forms accept only ra, rb and rc. Any name containing 'd', '+' or
                 // '-' is refused as the first operand.
                 if (parsedArgument[0].Contains('-') || parsedArgument[0].Contains('+') || parsedArgument[0].Contains('d'))
@@ -837,8 +837,8 @@ namespace lasm
             {
                 try
                 {
-                    array = Convert.ToInt32(Regex.Replace(parsedArgument[1], "h", ""), 16);
-                    if (array > 255 || array < 0)
+                    value = Convert.ToInt32(Regex.Replace(parsedArgument[1], "h", ""), 16);
+                    if (value > 255 || value < 0)
                     {
                         putlog = putlog_Range_var_argument("[ERROR]  Argument is Out of range", "2nd", _srcLine, _inst, _args, 0, 255);
                     }
@@ -852,8 +852,8 @@ namespace lasm
             {
                 try
                 {
-                    array = Convert.ToInt32(parsedArgument[1]);
-                    if (array > 255 || array < 0)
+                    value = Convert.ToInt32(parsedArgument[1]);
+                    if (value > 255 || value < 0)
                     {
                         putlog = putlog_Range_var_argument("[ERROR]  Argument is Out of range", "2nd", _srcLine, _inst, _args, 0, 255);
                     }
@@ -868,7 +868,7 @@ namespace lasm
 
             // Layout: 0x9000, the target register in bits 11..10, and the byte value in the low 8
             // bits. Example: register index 1 with 20h gives 0x9420.
-            parsedLine = new PARSEDLINE(_inst, parsedArgument, (0x9000 | (inst << 10 & 0x0c00) | (array & 0xff)));
+            parsedLine = new PARSEDLINE(_inst, parsedArgument, (0x9000 | (reg0 << 10 & 0x0c00) | (value & 0xff)));
             return parsedLine;
         }
         public int putlog_Usage_Add_Sub(string _cmd, int _srcLine, string _inst, string _args)
@@ -903,7 +903,7 @@ namespace lasm
             PARSEDLINE parsedLine = null;
             string[] parsedArgument = null;
             int reg0 = -1;
-            int reg1 = -1;
+            int value = -1;
 
             INSTRUCTION instruction = instDictionary[_inst];
             parsedArgument = tool.checkNumberOfArgument(_inst, _args, instruction.minArgNum, instruction.maxArgNum, _srcLine);
@@ -931,9 +931,9 @@ namespace lasm
                     {
                         try
                         {
-                            reg1 = Convert.ToInt32(Regex.Replace(parsedArgument[1], "h", ""), 16);
+                            value = Convert.ToInt32(Regex.Replace(parsedArgument[1], "h", ""), 16);
 
-                            if (reg1 > 255 || reg1 < 0)
+                            if (value > 255 || value < 0)
                             {
                                 putlog = putlog_Range_var_argument("[ERROR]  Argument is Out of range", "2nd", _srcLine, _inst, _args, 0, 255);
                             }
@@ -947,8 +947,8 @@ namespace lasm
                     {
                         try
                         {
-                            reg1 = Convert.ToInt32(parsedArgument[1]);
-                            if (reg1 > 255 || reg1 < 0)
+                            value = Convert.ToInt32(parsedArgument[1]);
+                            if (value > 255 || value < 0)
                             {
                                 putlog = putlog_Range_var_argument("[ERROR]  Argument is Out of range", "2nd", _srcLine, _inst, _args, 0, 255);
                             }
@@ -977,7 +977,7 @@ namespace lasm
                         }
                     }
                     if (putlog == 0)
-                        parsedLine = new PARSEDLINE(_inst, parsedArgument, (0x9000 | (reg0 << 10 & 0x0c00) | 0x100 | (reg1 & 0xff)));
+                        parsedLine = new PARSEDLINE(_inst, parsedArgument, (0x9000 | (reg0 << 10 & 0x0c00) | 0x100 | (value & 0xff)));
                 }
                 catch
                 {
@@ -1042,7 +1042,7 @@ namespace lasm
             PARSEDLINE parsedLine = null;
             string[] parsedArgument = null;
             int reg0 = -1;
-            int reg1 = -1;
+            int value = -1;
 
             INSTRUCTION instruction = instDictionary[_inst];
             parsedArgument = tool.checkNumberOfArgument(_inst, _args, instruction.minArgNum, instruction.maxArgNum, _srcLine);
@@ -1073,8 +1073,8 @@ namespace lasm
                     {
                         try
                         {
-                            reg1 = Convert.ToInt32(Regex.Replace(parsedArgument[1], "h", ""), 16);
-                            if (reg1 > 255 || reg1 < 0)
+                            value = Convert.ToInt32(Regex.Replace(parsedArgument[1], "h", ""), 16);
+                            if (value > 255 || value < 0)
                             {
                                 putlog = putlog_Range_var_argument("[ERROR]  Argument is Out of range", "2nd", _srcLine, _inst, _args, 0, 255);
                             }
@@ -1088,8 +1088,8 @@ namespace lasm
                     {
                         try
                         {
-                            reg1 = Convert.ToInt32(parsedArgument[1]);
-                            if (reg1 > 255 || reg1 < 0)
+                            value = Convert.ToInt32(parsedArgument[1]);
+                            if (value > 255 || value < 0)
                             {
                                 putlog = putlog_Range_var_argument("[ERROR]  Argument is Out of range", "2nd", _srcLine, _inst, _args, 0, 255);
                             }
@@ -1115,7 +1115,7 @@ namespace lasm
                         }
                     }
                     if (putlog == 0)
-                        parsedLine = new PARSEDLINE(_inst, parsedArgument, (0x9000 | (reg0 << 10 & 0x0c00) | 0x200 | (reg1 & 0xff)));
+                        parsedLine = new PARSEDLINE(_inst, parsedArgument, (0x9000 | (reg0 << 10 & 0x0c00) | 0x200 | (value & 0xff)));
                 }
                 catch
                 {

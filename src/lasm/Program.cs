@@ -39,9 +39,9 @@ namespace lasm
             return debug;
         }
 
-        private static void setDebugMode(int lvel)
+        private static void setDebugMode(int _level)
         {
-            debug = lvel;
+            debug = _level;
         }
 
         private static void printInit(string _print)
@@ -336,16 +336,16 @@ namespace lasm
                 File.Create(strHexFileName).Dispose();
             }
 
-            int[] test = Enumerable.Repeat(0, 256).ToArray();
+            int[] memoryImage = Enumerable.Repeat(0, 256).ToArray();
 
             // Index i is the word's address. More than 256 code lines would overflow this array.
             for (int i = 0; i < codeLineData.Count; i++)
                 {
-                    test[i] = codeLineData[i].hexData;
+                    memoryImage[i] = codeLineData[i].hexData;
                 }
 
-            for (int i = 0; i < test.Length; i++) {
-                createHEXData = createHEXData + String.Format("{0:X2}",(test[i] & 0xFF00) >> 8) + String.Format(" {0:X2}",(test[i] & 0xFF));
+            for (int i = 0; i < memoryImage.Length; i++) {
+                createHEXData = createHEXData + String.Format("{0:X2}",(memoryImage[i] & 0xFF00) >> 8) + String.Format(" {0:X2}",(memoryImage[i] & 0xFF));
 
                 // The condition (i + 1) % 8 == 0 ends a line after words 7, 15, 23 and so on.
                 if ((i + 1) % 8 == 0 && i!=0) createHEXData += "\n"; else createHEXData += " ";
@@ -749,15 +749,15 @@ namespace lasm
             }
 
 
-            foreach (string i in _src)
+            foreach (string line in _src)
             {
-                if (isDebugMode() > 0) tool.putlogs("Line[" + lineNum + "]" + i);
+                if (isDebugMode() > 0) tool.putlogs("Line[" + lineNum + "]" + line);
 
                 // An empty or all-blank line makes Trim()[0] throw, and the catch skips it like a
                 // comment. lineNum still advances, so it keeps matching the source line index.
                 try
                 {
-                    if (i.Trim()[0] == ';')
+                    if (line.Trim()[0] == ';')
                     {
                         lineNum++;
                         continue;
@@ -766,7 +766,7 @@ namespace lasm
                 catch { lineNum++; continue; } //공란
 
 
-                string tmpCodePart = tool.getCodePart(i); // 코드만 필터
+                string tmpCodePart = tool.getCodePart(line); // 코드만 필터
                 string tmpLabel = null;
                 string tmpInst = null;
 
@@ -792,8 +792,8 @@ namespace lasm
 
                 if (instruction == null)
                 {
-                    tool.putlogs("At Line " + (lineNum + 1).ToString() + " [ERROR] Unknown Instruction [Code] " + i);
-                    if (isDebugMode() > 0) Console.WriteLine("At Line " + (lineNum+1).ToString() + " [ERROR] Unknown Instruction [Code] " + i);
+                    tool.putlogs("At Line " + (lineNum + 1).ToString() + " [ERROR] Unknown Instruction [Code] " + line);
+                    if (isDebugMode() > 0) Console.WriteLine("At Line " + (lineNum+1).ToString() + " [ERROR] Unknown Instruction [Code] " + line);
                     parseResult = -1;
                     lineNum++;
                 }
@@ -805,7 +805,7 @@ namespace lasm
                     PARSEDLINE tmpParsedLine = null;
                     try
                     {
-                        tmpParsedLine = clInst.verifyStringArgs(instruction, tool.getArgumentArray(instruction, tmpInst), lineNum);
+                        tmpParsedLine = clInst.verifyStringArgs(instruction, tool.getArgumentPart(instruction, tmpInst), lineNum);
                         if (tmpParsedLine != null) tmpArgs = tmpParsedLine.args; else { if (isDebugMode() > 0) Console.WriteLine("parse line is null"); parseResult = -1; lineNum++; continue; }
                         if (isDebugMode() > 1)
                         {
@@ -833,7 +833,7 @@ namespace lasm
                     if (instruction.Trim().ToLower() == "dw" && tmpCodeLine_List.Count(entry => entry.inst != null && entry.inst.Trim() != ".segment") > 127)
                     {
                         
-                        tool.putlogs("At Line " + (lineNum+1).ToString() + " [ERROR] dw have to be located lower than 128 [Code] " + i);
+                        tool.putlogs("At Line " + (lineNum+1).ToString() + " [ERROR] dw have to be located lower than 128 [Code] " + line);
                         parseResult = -1;
                         lineNum++;
                         continue;

@@ -106,13 +106,13 @@ namespace lasm
             else
             {
                 // Size matches the count of non-blank pieces found above.
-                string[] sArgs64 = new string[numOfArg];
+                string[] sArgs = new string[numOfArg];
                 int sIdx = 0;
                 foreach (string argStr in suArgs)
                 {
                     if (argStr.Trim() != "")
                     {
-                        sArgs64[sIdx++] = argStr.Trim();
+                        sArgs[sIdx++] = argStr.Trim();
                         // A piece holding an inner space, e.g. "ra rb", makes the whole call
                         // return null.
                         string[] tmpArr = argStr.Trim().Split(' ');
@@ -127,12 +127,12 @@ namespace lasm
                 {
                     Console.WriteLine("At Line " + _srcLine + " [inst]" + _inst);
 
-                    foreach (string argStr in sArgs64)
+                    foreach (string argStr in sArgs)
                     {
                         Console.WriteLine("    [args]" + argStr.Trim());
                     }
                 }
-                return sArgs64;
+                return sArgs;
             }
         }
 
@@ -141,7 +141,7 @@ namespace lasm
          * eg ) For " MOV [x] 76",
          * the " [x] 76" argument is extracted.
          **/
-        public string getArgumentArray(string _inst, string _codeLine)
+        public string getArgumentPart(string _inst, string _codeLine)
         {
             // To split between "codeMN" and "argument"
             string[] sArgsLine = new Regex(_inst).Split(_codeLine, 2);
