@@ -436,7 +436,7 @@ namespace lasm
 
             if (isDebugMode() > 0) tool.putlogs("\n=== Pre Processing ===\n");
 
-            for(int i=0;i<3;i++)
+            for(int i=0;i<segments.Length;i++)
             {
                 SEGMENT p1 = segments[i];
                 if(isDebugMode() > 0) tool.putlogs(p1.name + " >>>");
@@ -999,7 +999,7 @@ namespace lasm
 
                 // A segment with no end found runs up to the next segment's start. For the last
                 // segment, segments[3] throws, and the catch changes its start instead.
-                for (int i = 0; i < 3; i++) {
+                for (int i = 0; i < segments.Length; i++) {
                     if (segments[i].end < 0)
                     {
                         try
